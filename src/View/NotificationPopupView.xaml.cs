@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Media.Animation;
+using System.Windows.Effects;
+using System.Windows.Controls;
+
+namespace Intel.SELVILIN.Bootstrapper.UX.View
+{
+    /// <summary>
+    /// Interaction logic for NotificationPopupView.xaml
+    /// </summary>
+    public partial class NotificationPopupView : UserControl
+    {
+        public NotificationPopupView()
+        {
+            // This view has no code-behind logic; the layout is defined entirely in its XAML.
+            InitializeComponent();
+        }
+    }
+}
