@@ -1,4 +1,4 @@
-using MWG.MVVM;
+using Intel.SELVILIN.MVVM;
 
 namespace Intel.SELVILIN.Bootstrapper.UX.Models {
   /// <summary>

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Media.Animation;
-using System.Windows.Effects;
+using System.Windows.Media.Effects;
 using System.Windows.Controls;
 
 namespace Intel.SELVILIN.Bootstrapper.UX.View

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Intel.SELVILIN.Bootstrapper.UX.Model;
+using Intel.SELVILIN.Bootstrapper.UX.Models;
 using Intel.SELVILIN.Bootstrapper.UX.ViewModel;
 
 

@@ -6,7 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Intel.SELVILIN.Bootstrapper.UX.ViewModel;
-using Intel.SELVILIN.Bootstrapper.UX.Model;
+using Intel.SELVILIN.Bootstrapper.UX.Models;
 using Intel.SELVILIN.Bootstrapper.UX;
 
 namespace Intel.SELVILIN.Bootstrapper.UX.View

@@ -1,5 +1,5 @@
 using Microsoft.Deployment.WindowsInstaller;
-using MWG.MVVM;
+using Intel.SELVILIN.MVVM;
 
 namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel {
 	/// <summary>

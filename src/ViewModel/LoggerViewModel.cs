@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Intel.SELVILIN.Bootstrapper.UX.Models;
 
 namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
 {
@@ -13,13 +14,13 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
     /// </summary>
     public class LoggerViewModel
     {
-        MWGInstallBundle m_Model;
+        SELVILINInstallBundle m_Model;
         /// <summary>
         /// Create this before the engine starts raising events. Only events raised after
         /// InitializeHandlers has run reach these handlers, so anything earlier, such as Startup or
         /// DetectBegin, would be absent from the log.
         /// </summary>
-        public LoggerViewModel(MWGInstallBundle bundleData)
+        public LoggerViewModel(SELVILINInstallBundle bundleData)
         {
             m_Model = bundleData;
             m_Model.Engine.Log(LogLevel.Verbose, "[LoggerViewModel::LoggerViewModel.Constructor] Started. ");

@@ -1,0 +1,22 @@
+using Intel.SELVILIN.Bootstrapper.UX.Models;
+using Intel.SELVILIN.MVVM;
+
+namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
+{
+    public class CustomizeViewModel : Observable
+    {
+        private RalraNexViewModel _parentView;
+        private SELVILINInstallBundle _model;
+
+        public CustomizeViewModel(RalraNexViewModel parentView)
+        {
+            _parentView = parentView;
+            _model = _parentView.Model;
+        }
+
+        public SELVILINInstallBundle Model
+        {
+            get { return _model; }
+        }
+    }
+}

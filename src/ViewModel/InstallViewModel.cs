@@ -1,0 +1,28 @@
+using System.Windows.Input;
+using Intel.SELVILIN.Bootstrapper.UX.Models;
+using Intel.SELVILIN.MVVM;
+
+namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
+{
+    public class InstallViewModel : Observable
+    {
+        private RalraNexViewModel _parentView;
+        private SELVILINInstallBundle _model;
+
+        public InstallViewModel(RalraNexViewModel parentView)
+        {
+            _parentView = parentView;
+            _model = _parentView.Model;
+        }
+
+        public SELVILINInstallBundle Model
+        {
+            get { return _model; }
+        }
+
+        public ICommand LicenseCommand
+        {
+            get { return _parentView.LicenseCommand; }
+        }
+    }
+}
