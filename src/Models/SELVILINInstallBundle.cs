@@ -473,11 +473,14 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                 return null;
             }
 
-            PowerStatus power = SystemInformation.PowerStatus;
-            if (0 == (power.BatteryChargeStatus & BatteryChargeStatus.NoSystemBattery) &&
-                !conditions.IsSufficientBattery((int)(power.BatteryLifePercent * 100)))
+            if (conditions.MinBatteryLevel > 0)
             {
-                return conditions.MinBatteryLevelErrorMessage ?? "";
+                PowerStatus power = SystemInformation.PowerStatus;
+                if (0 == (power.BatteryChargeStatus & BatteryChargeStatus.NoSystemBattery) &&
+                    !conditions.IsSufficientBattery((int)(power.BatteryLifePercent * 100)))
+                {
+                    return conditions.MinBatteryLevelErrorMessage ?? "";
+                }
             }
 
             Version osVersion = new Version(Environment.OSVersion.Version.Major, Environment.OSVersion.Version.Minor);

@@ -733,7 +733,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
                     // still becomes Finalize below.
                     if (Display.Passive == Model.Display)
                     {
-                        RalraNex.Dispatcher.Invoke(new Action(() => {
+                        RalraNex.Dispatcher.Invoke(DispatcherPriority.Send, new Action(() => {
                             CloseCommand.Execute(this);
                         }));
                     }
