@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Common.Configurations;
 using Intel.SELVILIN.Bootstrapper.UX.Models;
 using Intel.SELVILIN.Bootstrapper.UX.ViewModel;
@@ -26,13 +27,9 @@ namespace Intel.SELVILIN.Bootstrapper.UX.View
         public InstallView()
         {
             InitializeComponent();
-            // The DataContextChanged handler is attached only after Loaded. Any DataContext
-            // assigned before the control loads is therefore never seen by it.
-            Loaded += InstallView_Loaded;
-        }
-
-        void InstallView_Loaded(object sender, RoutedEventArgs e)
-        {
+            // The DataContextChanged handler is attached here, before the DataTemplate that
+            // creates this view gives it the InstallViewModel, so that first DataContext builds
+            // the EULA link text and shows the opt-in dialog.
             DataContextChanged += InstallView_DataContextChanged;
         }
 
@@ -72,11 +69,14 @@ namespace Intel.SELVILIN.Bootstrapper.UX.View
 
         /// <summary>
         /// Runs once: the handler removes itself, so later DataContext changes have no effect.
+        /// The DataTemplate's DataContext arrives during layout, where WPF suspends the dispatcher
+        /// and a modal dialog would throw, so the opt-in dialog is queued to open once the screen
+        /// has loaded.
         /// </summary>
         void InstallView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             initializeEulaPrompt();
-            initializeOptIn();
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(initializeOptIn));
             DataContextChanged -= InstallView_DataContextChanged;
         }
 

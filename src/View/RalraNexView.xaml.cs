@@ -41,6 +41,11 @@ namespace Intel.SELVILIN.Bootstrapper.UX.View
 
             // DocumentLinks :  Release Notes | User Guide | EULA
             initializeDocLinks();
+
+            // The window bar's buttons have no view model text to bind to, so their localized
+            // texts are set here, like the document links above.
+            btnMinimize.Content = _viewModel.Model.GetLocalizedString("IDS_BootStrapper_Minimize");
+            btnClose.Content = _viewModel.Model.GetLocalizedString("IDS_BootStrapper_Close");
         }
 
         private void initializeDocLinks() 

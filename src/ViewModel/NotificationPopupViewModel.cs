@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 
 using Intel.SELVILIN.Bootstrapper.UX.Models;
 
@@ -15,6 +16,11 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
             _model = _parentView.Model;
         }
 
+        public SELVILINInstallBundle Model
+        {
+            get { return _model; }
+        }
+
         public bool DesignModeOnly
         {
             get
@@ -25,6 +31,16 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
                 return false;
                 #endif
             }
+        }
+
+        public ICommand CloseCommand
+        {
+            get { return _parentView.CloseCommand; }
+        }
+
+        public string CloseText
+        {
+            get { return _model.GetLocalizedString("IDS_BootStrapper_Close"); }
         }
     }
 }
