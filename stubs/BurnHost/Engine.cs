@@ -46,7 +46,8 @@ namespace BurnHost
             _variables["WixBundleVersion"] = new Version(1, 2, 3, 0);
             _variables["WixBundleProviderKey"] = "{5D8B1E3A-7C42-4F0D-9A6B-2E1C8F3D4B70}";
             _variables["WixBundleOriginalSource"] = sourcePath;
-            _variables["WixBundleLastUsedSource"] = sourceFolder.TrimEnd(Path.DirectorySeparatorChar) + separator;
+            _variables["WixBundleOriginalSourceFolder"] = sourceFolder.TrimEnd(Path.DirectorySeparatorChar) + separator;
+            _variables["WixBundleLastUsedSource"] = _variables["WixBundleOriginalSourceFolder"];
             _variables["TempFolder"] = Path.GetTempPath();
             _variables["CommonAppDataFolder"] = Path.Combine(sourceFolder, "ProgramData") + separator;
             _variables["VersionNT"] = new Version(os.Major, os.Minor, Math.Max(os.Build, 0), Math.Max(os.Revision, 0));
