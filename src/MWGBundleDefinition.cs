@@ -240,18 +240,18 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                         //     and try to find its parent then add it to an orphan list
 
                         SelectableFeature ParentFeat = GetSelectableFeatureById(SelFeat.ParentName);
+                        // Unlinked child case, whether or not the parent exists yet
+                        if (UnlinkedChildFeatures.ContainsKey(SelFeat.Id))
+                        {
+                            foreach (SelectableFeature UnlinkedChildFeat in UnlinkedChildFeatures[SelFeat.Id])
+                            {
+                                SelFeat.AddChildFeature(UnlinkedChildFeat);
+                            }
+                            UnlinkedChildFeatures[SelFeat.Id].Clear();
+                            UnlinkedChildFeatures.Remove(SelFeat.Id);
+                        }
                         if (ParentFeat != null)
                         {
-                            // Unlinked child case
-                            if (UnlinkedChildFeatures.ContainsKey(SelFeat.Id))
-                            {
-                                foreach (SelectableFeature UnlinkedChildFeat in UnlinkedChildFeatures[SelFeat.Id])
-                                {
-                                    SelFeat.AddChildFeature(UnlinkedChildFeat);
-                                }
-                                UnlinkedChildFeatures[SelFeat.Id].Clear();
-                                UnlinkedChildFeatures.Remove(SelFeat.Id);
-                            }
                             ParentFeat.AddChildFeature(SelFeat);
                         }
                         else

@@ -24,7 +24,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 		static WxlLocalization()
 		{
 			_Variables = new Dictionary<string, string>();
-			_Locales = new Dictionary<string, WxlLocale>();
+			_Locales = new Dictionary<string, WxlLocale>(StringComparer.OrdinalIgnoreCase);
 			_CurrentLocale = null;
 			_CurrentLcid = null;
 			_DefaultLocale = null;

@@ -58,13 +58,14 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 
 		public void SetString(string sId, string sValue)
 		{
-			if(_LocalStrings.ContainsKey(sId) && this.IsOverridable(sId))
+			string key = sId.ToUpper();
+			if(_LocalStrings.ContainsKey(key) && this.IsOverridable(key))
 			{
-				_LocalStrings[sId] = sValue;
+				_LocalStrings[key] = sValue;
 			}
 			else
 			{
-				_LocalStrings.Add(sId, sValue);
+				_LocalStrings.Add(key, sValue);
 			}
 		}
 
