@@ -93,8 +93,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
             Assert.Contains("[LoggerBootstrapper_DetectBegin] Installed = False", log);
         }
 
-        [Fact]
-        public void FailedLaunchConditionEndsTheRunWithoutApplying()
+        /// <summary>Copies the host folder with one text of its BundleDefinition.xml replaced.</summary>
+        private string CopyHost(string oldText, string newText)
         {
             string hostCopy = Path.Combine(_stateFolder, "host");
             Directory.CreateDirectory(hostCopy);
@@ -103,7 +103,14 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
                 File.Copy(file, Path.Combine(hostCopy, Path.GetFileName(file)));
             }
             string definition = Path.Combine(hostCopy, "BundleDefinition.xml");
-            File.WriteAllText(definition, File.ReadAllText(definition).Replace("minVersion=\"5.1\"", "minVersion=\"99.0\""));
+            File.WriteAllText(definition, File.ReadAllText(definition).Replace(oldText, newText));
+            return hostCopy;
+        }
+
+        [Fact]
+        public void FailedLaunchConditionEndsTheRunWithoutApplying()
+        {
+            string hostCopy = CopyHost("minVersion=\"5.1\"", "minVersion=\"99.0\"");
 
             string log;
             Assert.NotEqual(0, Run(hostCopy, "/quiet", out log));
@@ -120,6 +127,28 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
             Assert.Contains("Setting string variable 'MainDriver_REBOOT' to value 'ReallySuppress'", log);
             Assert.Contains("Setting string variable 'MainDriver_INSTALLLEVEL' to value '100'", log);
             Assert.Contains("Setting string variable 'Utilities_REBOOT' to value 'ReallySuppress'", log);
+        }
+
+        [Fact]
+        public void DefinitionVariablesReachTheEngineWhenTheirConditionHolds()
+        {
+            string hostCopy = CopyHost("</MWGBundleDefinition>", @"  <Variables>
+    <EngineString Id=""Channel"" Value=""beta"" Condition=""Mode = &quot;test&quot;"" />
+    <EngineString Id=""Track"" Value=""stable"" Condition=""Mode = &quot;release&quot;"" />
+    <EngineNumeric Id=""Retries"" Value=""3"" />
+    <EngineNumeric Id=""Timeout"" Value=""ten"" />
+    <EngineVersion Id=""MinDriver"" Value=""2.1.0"" />
+  </Variables>
+</MWGBundleDefinition>");
+
+            string log;
+            Assert.Equal(0, Run(hostCopy, "/quiet Mode=test", out log));
+
+            Assert.Contains("Setting string variable 'Channel' to value 'beta'", log);
+            Assert.DoesNotContain("'Track'", log);
+            Assert.Contains("Setting numeric variable 'Retries' to value 3", log);
+            Assert.DoesNotContain("'Timeout'", log);
+            Assert.Contains("Setting version variable 'MinDriver' to value '2.1.0.0'", log);
         }
     }
 }

@@ -515,7 +515,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
             }
             foreach (ConditionalVariable variable in Applicable(_definition.VersionVariables))
             {
-                Engine.VersionVariables[variable.Id] = new Version(variable.Value);
+                Version version = new Version(variable.Value);
+                Engine.VersionVariables[variable.Id] = new Version(version.Major, version.Minor, Math.Max(version.Build, 0), Math.Max(version.Revision, 0));
             }
         }
 

@@ -37,7 +37,16 @@ namespace BurnHost
 
         public Engine(string sourceFolder, string sourcePath, LaunchAction action, IList<KeyValuePair<string, string>> commandLineVariables)
         {
-            AppDomain.CurrentDomain.UnhandledException += (sender, e) => Write("Unhandled exception: " + e.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+            {
+                Write("Unhandled exception: " + e.ExceptionObject);
+                // Burn's process ends with the thread that runs the application; other threads do not end it.
+                if (Thread.CurrentThread.Name == "UIThread")
+                {
+                    _exitCode = 1;
+                    _quit.Set();
+                }
+            };
             _sourceFolder = sourceFolder;
             _packages = Bundle.LoadPackages(Path.Combine(sourceFolder, "BootstrapperApplicationData.xml"));
             string separator = Path.DirectorySeparatorChar.ToString();
