@@ -42,7 +42,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 //*    Handle System Id & Mfg settings
                 //*---------------------------------------------
                 string dellSysInfoRegPath = @"SOFTWARE\Dell Computer Corporation\SysInfo";
-                RegistryKey dellSysInfoRegKey = Registry.CurrentUser.OpenSubKey(dellSysInfoRegPath);
+                using (RegistryKey dellSysInfoRegKey = Registry.CurrentUser.OpenSubKey(dellSysInfoRegPath))
                 if (dellSysInfoRegKey != null)
                 {
                     // The cast throws if a value is stored as a non-string type, and that skips
@@ -66,8 +66,6 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                         InvokeRegistry.RegistryWriteValue(InvokeRegistry.RegHive.HKEY_LOCAL_MACHINE, dellSysInfoRegPath, "System Manufacturer", mfg);
                     }
 
-                    // The key is only closed on the normal path; an exception before this leaves
-                    // it to be finalized.
                     dellSysInfoRegKey.Close();
                 }
 
@@ -75,7 +73,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 //*    Handle Windows Platform ID setting.
                 //*---------------------------------------------
                 string intelDellRegPath = @"Software\Intel\Wireless\DellCustom";
-                RegistryKey intelDellRegKey = Registry.CurrentUser.OpenSubKey(intelDellRegPath);
+                using (RegistryKey intelDellRegKey = Registry.CurrentUser.OpenSubKey(intelDellRegPath))
                 if (intelDellRegKey != null)
                 {
                     var winPid = intelDellRegKey.GetValue("MSGID");

@@ -279,6 +279,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
       // The new tree replaces the old one. Payloads and packages, by contrast, are appended on
       // each call.
       _featureTree = featureList;
+      _recalculateRequiredDriveSpace = true;
     }
 
     public virtual void LoadXmlFile(String Path)

@@ -32,13 +32,10 @@ namespace Intel.SELVILIN.Bootstrapper.UX
             _InitMembers();
             LoadXml(HardwareSetNode);
         }
-        /// <summary>
-        /// The sId argument is never stored, so Id stays empty until it is set through the Id
-        /// property.
-        /// </summary>
         public HardwareSet(string sId)
         {
             _InitMembers();
+            _Id = sId;
         }
 
         private void	LoadXml(XmlNode HardwareSetNode)

@@ -129,11 +129,11 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 {
                     IntPtr data = IntPtr.Zero;
                     Int32 sz = Marshal.SizeOf(typeof(int));
-                    // The 4-byte DWORD buffer allocated here is never freed by this method.
                     data = Marshal.AllocHGlobal(sz);
                     Marshal.WriteInt32(data, value);
                     if (RegSetValueEx(hk, name, 0, RegistryValueKind.DWord, data, sz) == ERROR_SUCCESS)
                         res2 = true;
+                    Marshal.FreeHGlobal(data);
                 }
             }
             finally
@@ -147,8 +147,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
             return res2;
         }
 
-        [DllImport("advapi32.dll", SetLastError = true)]
-        static extern int RegSetValueEx(UIntPtr hKey, [MarshalAs(UnmanagedType.LPStr)] string lpValueName, int Reserved, RegistryValueKind dwType, [MarshalAs(UnmanagedType.LPStr)] string lpData, int cbData);
+        [DllImport("advapi32.dll", EntryPoint = "RegSetValueExW", SetLastError = true, CharSet = CharSet.Unicode)]
+        static extern int RegSetValueEx(UIntPtr hKey, [MarshalAs(UnmanagedType.LPWStr)] string lpValueName, int Reserved, RegistryValueKind dwType, [MarshalAs(UnmanagedType.LPWStr)] string lpData, int cbData);
         [DllImport("advapi32.dll", SetLastError = true)]
         static extern uint RegSetValueEx(UIntPtr hKey, [MarshalAs(UnmanagedType.LPStr)] string lpValueName, int Reserved, RegistryValueKind dwType, [In] IntPtr lpData, int cbData);
 
@@ -156,7 +156,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         [DllImport("advapi32.dll", EntryPoint = "RegDeleteKeyExW", SetLastError = true, CharSet = CharSet.Unicode, BestFitMapping = false)]
         internal static extern int RegDeleteKeyEx(
             UIntPtr hKey,
-            [MarshalAs(UnmanagedType.LPStr)] string lpSubKey,
+            [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey,
             int samDesired,
             int Reserved);
 

@@ -239,7 +239,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                         // Otherwise we declare the current item an orphan
                         //     and try to find its parent then add it to an orphan list
 
-                        SelectableFeature ParentFeat = GetSelectableFeatureById(SelFeat.ParentName);
+                        SelectableFeature ParentFeat = GetSelectableFeatureById(SelFeat.ParentName)
+                            ?? UnlinkedChildFeatures.Values.SelectMany(l => l).Select(f => f.GetSelectableFeatureById(SelFeat.ParentName)).FirstOrDefault(f => f != null);
                         // Unlinked child case, whether or not the parent exists yet
                         if (UnlinkedChildFeatures.ContainsKey(SelFeat.Id))
                         {
@@ -452,8 +453,11 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         /// </summary>
         public void InitializeSelectableFeatureMigration()
         {
-            foreach (SelectableFeature SelFeat in _SelectableFeatures.Values)
+            Stack<SelectableFeature> Features = new Stack<SelectableFeature>(_SelectableFeatures.Values);
+            while (Features.Count > 0)
             {
+                SelectableFeature SelFeat = Features.Pop();
+                SelFeat.Children.ForEach(Features.Push);
                 if (SelFeat.Display)
                 {
                     SelFeat.Selected = false;

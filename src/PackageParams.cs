@@ -21,7 +21,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
             _packageid = "";
             _enableRepair = true;
             _enableUninstall = true;
-            // Name and Description stay null here, and the copy constructor does not copy them.
+            // Name and Description stay null here.
             Properties = new Dictionary<string, string>();
         }
 
@@ -37,6 +37,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         public PackageParams(PackageParams src)
         {
             _packageid = src._packageid;
+            _name = src._name;
+            _desc = src._desc;
             _enableRepair = src._enableRepair;
             _enableUninstall = src._enableUninstall;
             // Copied into a new dictionary so that changes to the copy do not reach the source.

@@ -30,6 +30,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 {
                     installerMutex.ReleaseMutex();
                 }
+                installerMutex.Dispose();
                 return retVal;
             }
             catch (WaitHandleCannotBeOpenedException)

@@ -278,9 +278,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 				setupFlagsElt.AppendChild(prehookElt);
 			}
 
-            // Always written, even when still default, so reloading the saved file turns it into
-            // an explicit value.
-            if (null != _bAcceptUserCommands)
+            // Written only when set explicitly, so a reloaded file still yields to a parent's value.
+            if (null != _bAcceptUserCommands && !_bAcceptUserCommands.IsDefault)
             {
                 XmlElement auElt = saveFile.CreateElement("AcceptUserCommands");
                 // Writes "True" or "False", which Parse reads back.

@@ -71,7 +71,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 
 		#region Properties
 		/// <summary>
-		/// Gets or sets the current locale; an unknown locale falls back to the default locale.
+		/// Gets or sets the current locale; an unknown locale falls back to its two-letter language,
+		/// then to the default locale.
 		/// </summary>
 		/// <value>The current locale.</value>
 		public static string Locale
@@ -85,6 +86,10 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 				if(_CurrentLocale == null || String.Compare(_CurrentLcid, value) != 0)
 				{
 					string sKey = value.ToLower();
+					if(!_Locales.ContainsKey(sKey) && sKey.Length > 2)
+					{
+						sKey = sKey.Substring(0, 2);
+					}
 					if(_Locales.ContainsKey(sKey))
 					{
 						_CurrentLcid = value;

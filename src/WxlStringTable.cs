@@ -63,7 +63,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 			{
 				_LocalStrings[key] = sValue;
 			}
-			else
+			else if(!_LocalStrings.ContainsKey(key))
 			{
 				_LocalStrings.Add(key, sValue);
 			}
@@ -76,7 +76,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 			{
 				_LocalStrings[key] = sValue;
 			}
-			else
+			else if(!_LocalStrings.ContainsKey(key))
 			{
 				_LocalStrings.Add(key, sValue);
 			}

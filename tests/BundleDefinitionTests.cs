@@ -45,16 +45,28 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
         public void FeatureTreeLinksChildrenListedBeforeTheirParents()
         {
             var definition = Load(Feature("F2", "F1") + Feature("G3", "G2") + Feature("F1", "") + Feature("G1", "") +
-                Feature("F3", "F1") + Feature("G2", "G1") + "<Other Id='F1'/>" + Feature("H3", "H2") + Feature("H2", "H1") + Feature("H1", ""));
+                Feature("F3", "F1") + Feature("G2", "G1") + "<Other Id='F1'/>" + Feature("H3", "H2") + Feature("H2", "H1") + Feature("H1", "") +
+                Feature("J2", "J1") + Feature("J3", "J2") + Feature("J1", ""));
 
-            Assert.Equal(new[] { "F1", "G1", "H1" }, definition.SelectableFeatures.Keys.ToArray());
+            Assert.Equal(new[] { "F1", "G1", "H1", "J1" }, definition.SelectableFeatures.Keys.ToArray());
             Assert.Equal("H3", definition.SelectableFeatures["H1"].Children[0].Children[0].Id);
+            Assert.Equal("J3", definition.SelectableFeatures["J1"].Children[0].Children[0].Id);
             Assert.Equal(new[] { "F2", "F3" }, definition.SelectableFeatures["F1"].Children.Select(c => c.Id).ToArray());
             var g2 = Assert.Single(definition.SelectableFeatures["G1"].Children);
             Assert.Equal("G2", g2.Id);
             Assert.Equal("G3", Assert.Single(g2.Children).Id);
             Assert.Same(g2.Children[0], definition.GetSelectableFeatureById("G3"));
             Assert.Null(definition.GetSelectableFeatureById("missing"));
+        }
+
+        [Fact]
+        public void FeatureMigrationDeselectsEveryDisplayedFeature()
+        {
+            var definition = Load("<SelectableFeatureDef Id='R' Display='yes' Selected='yes'/>" +
+                "<SelectableFeatureDef Id='N' ParentName='R' Display='yes' Selected='yes'/><SelectableFeatureDef Id='H' ParentName='N' Selected='yes'/>");
+            definition.InitializeSelectableFeatureMigration();
+
+            Assert.Equal(new[] { false, false, true }, new[] { "R", "N", "H" }.Select(id => definition.GetSelectableFeatureById(id).Selected).ToArray());
         }
 
         [Theory]

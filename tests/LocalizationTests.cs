@@ -60,7 +60,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
 
             Assert.Equal("p2", table.GetString("Plain"));
             Assert.Equal("o2", table.GetString("Open"));
-            Assert.Throws<ArgumentException>(() => table.LoadXml(Wxl("<String Id='fixed'>f2</String>")));
+            table.LoadXml(Wxl("<String Id='fixed'>f2</String>"));
             Assert.Equal("f", table.GetString("Fixed"));
         }
 
@@ -89,6 +89,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
             Assert.Equal("qb", WxlLocalization.GetString("greeting"));
             Assert.Equal("Qb-CC", WxlLocalization.LocaleId);
             WxlLocalization.Locale = "qb";
+            Assert.Equal("Qb-CC", WxlLocalization.LocaleId);
+            WxlLocalization.Locale = "qb-DD";
             Assert.Equal("Qb-CC", WxlLocalization.LocaleId);
 
             WxlLocalization.Locale = "zz-unknown";

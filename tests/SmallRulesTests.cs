@@ -87,7 +87,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
 
             var doc = new XmlDocument();
             var root = doc.CreateElement("PackageParams");
-            loaded.SaveXml(doc, root);
+            new PackageParams(loaded).SaveXml(doc, root);
             new PackageParams().SaveXml(doc, root);
             Assert.Equal("<Package Id=\"P\" Name=\"N\" Description=\"D\"><Properties>A=1;B=2;</Properties></Package>", root.FirstChild.OuterXml);
             Assert.Equal(0, root.LastChild.Attributes.Count);
@@ -97,6 +97,22 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
             reloaded.LoadXml(root.FirstChild);
             Assert.Equal("A=1;B=2;", reloaded.PropertyString);
             Assert.True(reloaded.EnableRepair);
+        }
+    }
+
+    public class SetupFlagsTests
+    {
+        [Fact]
+        public void AnUnsetAcceptUserCommandsStaysUnsetThroughSaveAndReload()
+        {
+            var doc = new XmlDocument();
+            var root = doc.CreateElement("Configuration");
+            new SetupFlags(Xml.Parse("<SetupFlags><UIMode>full</UIMode></SetupFlags>")).SaveXml(doc, root);
+            var parent = new SetupFlags(Xml.Parse("<SetupFlags><AcceptUserCommands>no</AcceptUserCommands></SetupFlags>"));
+
+            parent.Inherit(new SetupFlags(root.FirstChild));
+            Assert.False(parent.AcceptUserCommands);
+            Assert.Equal(Display.Full, parent.UIMode);
         }
     }
 
@@ -190,6 +206,42 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
         }
     }
 
+    [Collection("Log")]
+    public class XmlValidatorTests
+    {
+        public XmlValidatorTests()
+        {
+            Log.SetBurnEngine(null);
+            Log.Flush(false);
+        }
+
+        [Fact]
+        public void RequiredLookupsOnAMissingNodeLogAnError()
+        {
+            Assert.Null(XmlValidator.GetChildNode(null, "Tag", true));
+            Assert.Empty(XmlValidator.GetChildNodes(null, "Tag", true));
+            Assert.Equal("d", XmlValidator.GetAttribute(null, "Attr", true, "d"));
+            Assert.Null(XmlValidator.GetValue(null, null, true));
+            Assert.Null(XmlValidator.GetValue(null, "Attr", true));
+            Assert.Equal(5, Log.Flush(false).Count(m => m.Message.StartsWith("Error: ")));
+        }
+    }
+
+    public class XmlManagerTests
+    {
+        [Fact]
+        public void DecryptingCorruptCipherDataThrows()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<Settings><Value>secret</Value></Settings>");
+            XmlManager.Encrypt(doc);
+            var cipher = doc.GetElementsByTagName("CipherValue")[0];
+            cipher.InnerText = Convert.ToBase64String(new byte[40]);
+
+            Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => XmlManager.Decrypt(doc));
+        }
+    }
+
     public class HResultTests
     {
         [Theory]
@@ -244,6 +296,14 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Tests
         public void IsValidInstallPathRejectsEmptyInvalidNonAsciiAndSemicolonPaths(string path, bool expected)
         {
             Assert.Equal(expected, Tools.IsValidInstallPath(path));
+        }
+
+        [Fact]
+        public void ProcessExecutionWaitsForExitWithoutALimitByDefault()
+        {
+            string error;
+            Assert.True(Tools.SimpleProcessExecution("sh", "-c \"sleep 0.3\"", out error, true));
+            Assert.Equal("", error);
         }
     }
 }

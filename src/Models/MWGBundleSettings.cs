@@ -221,9 +221,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                 return;
             }
 
-            // The valid child names listed here leave out HardwareDetection, which is still read
-            // below.
-            XmlValidator.SetValidChildNodes(MWGInstallerSettings, new string[] { "SetupConfigurations", "EffectiveConfig", "EffectiveInstallDir" });
+            XmlValidator.SetValidChildNodes(MWGInstallerSettings, new string[] { "SetupConfigurations", "HardwareDetection", "EffectiveConfig", "EffectiveInstallDir" });
             XmlNode SetupConfigurationsNode = XmlValidator.GetChildNode(MWGInstallerSettings, "SetupConfigurations", true);
             if(SetupConfigurationsNode != null)
             {
@@ -264,10 +262,12 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                             foreach (XmlNode hardwareNode in hardwareNodeList)
                             {
                                 string HardwareID = XmlValidator.GetValue(hardwareNode, null, true);
-                                if (!String.IsNullOrEmpty(HardwareID))
+                                if (!String.IsNullOrEmpty(HardwareID) && _HardwareIdToConfigIdMap.ContainsKey(HardwareID))
                                 {
-                                    // Dictionary.Add throws ArgumentException when the same
-                                    // hardware Id appears twice, in a set or as a direct HWID.
+                                    Log.Error("Hardware Id '{0}' has already been declared, all hardware ids should be unique.", HardwareID);
+                                }
+                                else if (!String.IsNullOrEmpty(HardwareID))
+                                {
                                     _HardwareIdToConfigIdMap.Add(HardwareID, targetConfigId);
                                 }
                             }
@@ -287,7 +287,11 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                     string HardwareID = XmlValidator.GetValue(hardware, null, true);
                     // Direct HWID entries are not checked against the loaded configurations,
                     // unlike those inside a HardwareSet.
-                    if (!String.IsNullOrEmpty(targetConfigId) && !String.IsNullOrEmpty(HardwareID))
+                    if (!String.IsNullOrEmpty(HardwareID) && _HardwareIdToConfigIdMap.ContainsKey(HardwareID))
+                    {
+                        Log.Error("Hardware Id '{0}' has already been declared, all hardware ids should be unique.", HardwareID);
+                    }
+                    else if (!String.IsNullOrEmpty(targetConfigId) && !String.IsNullOrEmpty(HardwareID))
                     {
                         _HardwareIdToConfigIdMap.Add(HardwareID, targetConfigId);
                     }

@@ -241,7 +241,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
 				}
 
 			}
-			else
+			else if (_bundle.Engine.StringVariables.Contains("SELVILINPackageCacheID_" + packageId))
 			{
 				//Check if this is a [internal] package
 				var packageCacheId = _bundle.Engine.StringVariables["SELVILINPackageCacheID_" + packageId];

@@ -102,8 +102,10 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                 // If the key or the ProductName value is missing, the key or cast result is null
                 // and the catch or StartsWith call throws; only the read inside the try falls back
                 // to an empty OS name.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
-                OS = (string)key.GetValue("ProductName");
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion"))
+                {
+                    OS = (string)key.GetValue("ProductName");
+                }
             }
             catch (Exception ex)
             {
@@ -166,7 +168,10 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
             try
             {
                 key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
-                OS = (string)key.GetValue("ProductName");
+                using (key)
+                {
+                    OS = (string)key.GetValue("ProductName");
+                }
             }
             catch (Exception ex)
             {

@@ -57,6 +57,10 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
         public static bool IsProcessRunning(string processName)
         {
             Process[] processes = Process.GetProcessesByName(processName);
+            foreach (var p in processes)
+            {
+                p.Dispose();
+            }
 
             return (processes.Length > 0);
         }
@@ -78,6 +82,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                    p.WaitForExit(1000);
                 }
                 catch { }
+                p.Dispose();
             }
         }
 
@@ -88,8 +93,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
         /// <param name="exeParams">process parameters</param>
         /// <param name="errMessage">returns global error message if occurs</param>
         /// <param name="waitForExit">whether to wait for the process to exit</param>
-        /// <param name="timeout">time in milliseconds to wait for the process to exit</param>
-        public static bool SimpleProcessExecution(string exeCommand, string exeParams, out string errMessage, bool waitForExit=false, int timeout=0)
+        /// <param name="timeout">time in milliseconds to wait for the process to exit; by default no limit</param>
+        public static bool SimpleProcessExecution(string exeCommand, string exeParams, out string errMessage, bool waitForExit=false, int timeout=Timeout.Infinite)
         {
             int procExitCode = 0;
             bool procTimeout = false;
@@ -128,12 +133,15 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                         if (waitForExit)
                         {
                             proc.BeginErrorReadLine();
-                            // A timeout of 0 waits no time at all, so waitForExit with the default
-                            // timeout almost always times out and kills the process.
                             procTimeout = !proc.WaitForExit(timeout);
                             if (procTimeout)
                             {
                                 proc.Kill();
+                            }
+                            else
+                            {
+                                // Waits for the last stderr lines as well.
+                                proc.WaitForExit();
                             }
                             procExitCode = proc.ExitCode;
                             proc.Close();
@@ -158,7 +166,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
                 errMessage = string.Format("A timeout occured while '{0}' process execution.", exeCommand);
                 return false;
             }
-            if (procExitCode > 0)
+            if (procExitCode != 0)
             {
                 errMessage = string.Format("The '{0}' process execution failed - '{1}'", exeCommand, procErrMessage);
                 return false;

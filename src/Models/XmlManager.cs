@@ -258,6 +258,8 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
 			}
 			catch(Exception)
 			{
+				DeInit();
+				throw;
 			}
 
 			if(rgbOutput != null)

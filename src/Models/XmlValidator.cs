@@ -113,7 +113,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
 
 			if(required && result == null)
 			{
-				Log.Error("Required tag '{0}' under '{1}' is missing.", new object[] { name, parent.Name });
+				Log.Error("Required tag '{0}' under '{1}' is missing.", new object[] { name, parent == null ? null : parent.Name });
 			}
 
 			return result;
@@ -144,7 +144,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
 
 			if(atLeastOneRequired && result.Count <= 0)
 			{
-				Log.Error("There aren't any '{0}' tags under '{1}' and at least one is required.", new object[] { name, parent.Name });
+				Log.Error("There aren't any '{0}' tags under '{1}' and at least one is required.", new object[] { name, parent == null ? null : parent.Name });
 			}
 			
 			return result;
@@ -223,7 +223,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
 			{
 				if(result == null)
 				{
-					Log.Error("Required attribute '{0}' for tag '{1}' is missing.", new object[] { attribute, node.Name });
+					Log.Error("Required attribute '{0}' for tag '{1}' is missing.", new object[] { attribute, node == null ? null : node.Name });
 				}
 				else if(result.Length <= 0)
 				{
@@ -279,11 +279,11 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Models
 			{
 				if(String.IsNullOrEmpty(valueAttribute))
 				{
-					Log.Error("Required value is missing from the inner text of '{0}'", new object[] { node.Name });
+					Log.Error("Required value is missing from the inner text of '{0}'", new object[] { node == null ? null : node.Name });
 				}
 				else
 				{
-					Log.Error("Required value is missing from the inner text of '{0}' or the attribute '{1}'.", new object[] { node.Name, valueAttribute });
+					Log.Error("Required value is missing from the inner text of '{0}' or the attribute '{1}'.", new object[] { node == null ? null : node.Name, valueAttribute });
 				}
 			}
 

@@ -137,7 +137,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
         {
             // Logged when the engine cannot find a package or container locally. DownloadSource
             // and LocalSource show both places it could use.
-            m_Model.Engine.Log(LogLevel.Verbose, "[LoggerBootstrapper_ResolveSource] DownloadSource = " + e.DownloadSource + ", LocalSource" + e.LocalSource + ", PackageOrContainerId" + e.PackageOrContainerId + ", PayloadId");
+            m_Model.Engine.Log(LogLevel.Verbose, "[LoggerBootstrapper_ResolveSource] DownloadSource = " + e.DownloadSource + ", LocalSource = " + e.LocalSource + ", PackageOrContainerId = " + e.PackageOrContainerId + ", PayloadId = " + e.PayloadId);
         }
 
         void LoggerBootstrapper_RegisterComplete(object sender, RegisterCompleteEventArgs e)
@@ -255,7 +255,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
           
            // Files in use can block a package. The PackageId on this line shows which package was
            // affected.
-           m_Model.Engine.Log(LogLevel.Verbose, "[LoggerBootstrapper_ExecuteFilesInUse] Files = " + e.Files + ", PackageId = " + e.PackageId);
+           m_Model.Engine.Log(LogLevel.Verbose, "[LoggerBootstrapper_ExecuteFilesInUse] Files = " + string.Join(", ", e.Files) + ", PackageId = " + e.PackageId);
         }
 
         void LoggerBootstrapper_ExecuteBegin(object sender, ExecuteBeginEventArgs e)

@@ -137,10 +137,12 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
             try
             {
                 RegistryKey localMachineRegistryKey = Microsoft.Win32.Registry.LocalMachine;
-                RegistryKey registryKey = localMachineRegistryKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-                string productName = (string)registryKey.GetValue("ProductName");
+                using (RegistryKey registryKey = localMachineRegistryKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
+                {
+                    string productName = (string)registryKey.GetValue("ProductName");
 
-                return productName.StartsWith("Windows 10");
+                    return productName.StartsWith("Windows 10");
+                }
             }
             catch (Exception ex)
             {
@@ -245,6 +247,10 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
             {
                 if (value != _progressViewModel)
                 {
+                    if (_progressViewModel != null)
+                    {
+                        SystemEvents.UserPreferenceChanging -= _progressViewModel.HandleUserPreferenceChange;
+                    }
                     _progressViewModel = value;
                     SignalPropertyChanged("ProgressViewModel");
                 }
@@ -757,15 +763,16 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
         {
             try
             {
-                System.Windows.Forms.RichTextBox rtBox = new System.Windows.Forms.RichTextBox();
+                using (System.Windows.Forms.RichTextBox rtBox = new System.Windows.Forms.RichTextBox())
+                {
+                    string richText = File.ReadAllText(doc);
 
-                string richText = File.ReadAllText(doc);
+                    rtBox.Rtf = richText;
 
-                rtBox.Rtf = richText;
+                    String MyString = rtBox.Text;
 
-                String MyString = rtBox.Text;
-
-                System.Windows.Forms.MessageBox.Show(MyString);
+                    System.Windows.Forms.MessageBox.Show(MyString);
+                }
             }
             catch (Exception ex)
             {

@@ -24,16 +24,17 @@ namespace Intel.SELVILIN.Bootstrapper.UX.Views
             {
                 // The file is opened for reading and allows other readers to open it at the same
                 // time.
-                FileStream file = File.Open(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-
-                FlowDocument document = new FlowDocument();
-                // Both the document and the reader follow the current UI culture, so licence text
-                // in right-to-left languages is laid out correctly.
-                document.FlowDirection = CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-                FlowDocReader.FlowDirection = CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-                var txtrg = new TextRange(document.ContentStart, document.ContentEnd);
-                txtrg.Load(file, DataFormats.Rtf);
-                FlowDocReader.Document = document;
+                using (FileStream file = File.Open(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    FlowDocument document = new FlowDocument();
+                    // Both the document and the reader follow the current UI culture, so licence text
+                    // in right-to-left languages is laid out correctly.
+                    document.FlowDirection = CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+                    FlowDocReader.FlowDirection = CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+                    var txtrg = new TextRange(document.ContentStart, document.ContentEnd);
+                    txtrg.Load(file, DataFormats.Rtf);
+                    FlowDocReader.Document = document;
+                }
             }
             catch (Exception)
             {
