@@ -249,27 +249,27 @@ namespace Intel.SELVILIN.Bootstrapper.UX
       }
       
       //Now add the children to the features
-      bool crib = false;
+      bool placedAny = false;
       // Children may appear before their parents in the XML. Passes repeat until everything is
       // placed or a whole pass places nothing. Example: C under B, B under root A, listed C then
       // B. Pass 1 places only B, and pass 2 places C.
-      List<WixPackageFeatureInfo> rList;
+      List<WixPackageFeatureInfo> placedFeatures;
       do
       {
-          rList = new List<WixPackageFeatureInfo>();
-          crib = false;
+          placedFeatures = new List<WixPackageFeatureInfo>();
+          placedAny = false;
           foreach(WixPackageFeatureInfo f  in waitList)
           {
               if (addFeatureToFeatureTree(f, featureList))
               {
-                  rList.Add(f);
-                  crib = true;
+                  placedFeatures.Add(f);
+                  placedAny = true;
               }
           }
 
-          foreach (WixPackageFeatureInfo f in rList)
+          foreach (WixPackageFeatureInfo f in placedFeatures)
               waitList.Remove(f);
-      } while (waitList.Count > 0 && crib != false);
+      } while (waitList.Count > 0 && placedAny);
 
       // Features left over here have no reachable parent and are left out of the tree, so their
       // sizes are never counted.

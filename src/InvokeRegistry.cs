@@ -78,7 +78,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         {
             UIntPtr hk = UIntPtr.Zero;
             RegResult res;
-            bool res2 = false;
+            bool succeeded = false;
 
             const int ERROR_SUCCESS = 0;
             try
@@ -91,7 +91,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                     // * (3 + 1) = 8.
                     Int32 sz = 2 * ((Int32)value.Length + 1);
                     if (RegSetValueEx(hk, name, 0, RegistryValueKind.String, value, sz) == ERROR_SUCCESS)
-                        res2 = true;
+                        succeeded = true;
                 }
             }
             finally
@@ -102,7 +102,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 }
             }
 
-            return res2;
+            return succeeded;
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         {
             UIntPtr hk = UIntPtr.Zero;
             RegResult res;
-            bool res2 = false;
+            bool succeeded = false;
 
             const int ERROR_SUCCESS = 0;
             try
@@ -132,7 +132,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                     data = Marshal.AllocHGlobal(sz);
                     Marshal.WriteInt32(data, value);
                     if (RegSetValueEx(hk, name, 0, RegistryValueKind.DWord, data, sz) == ERROR_SUCCESS)
-                        res2 = true;
+                        succeeded = true;
                     Marshal.FreeHGlobal(data);
                 }
             }
@@ -144,7 +144,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 }
             }
 
-            return res2;
+            return succeeded;
         }
 
         [DllImport("advapi32.dll", EntryPoint = "RegSetValueExW", SetLastError = true, CharSet = CharSet.Unicode)]
@@ -190,10 +190,10 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         }
 
         /// <summary>
-        /// Deletes one value, not a key. Every failure is returned, including a missing subkey,
-        /// which shows up as NullReferenceException from the null key.
+        /// Every failure is returned, including a missing subkey, which shows up as
+        /// NullReferenceException from the null key.
         /// </summary>
-        public static Exception RegistryDeleteKey2(RegistryKey hive, string subkeyPath, string valueName)
+        public static Exception RegistryDeleteValue(RegistryKey hive, string subkeyPath, string valueName)
         {
             try
             {

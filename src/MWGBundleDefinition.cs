@@ -204,9 +204,9 @@ namespace Intel.SELVILIN.Bootstrapper.UX
             Dictionary<string, List<SelectableFeature>> UnlinkedChildFeatures = new Dictionary<string, List<SelectableFeature>>();
 
             // Load the SelectableFeatures:
-            XmlNode SingleUserNode = XmlWxlPackages.SelectSingleNode("/MWGBundleDefinition/SelectableFeatureDefinitions");
+            XmlNode SelectableFeaturesNode = XmlWxlPackages.SelectSingleNode("/MWGBundleDefinition/SelectableFeatureDefinitions");
 
-            foreach (XmlNode ChildNode in SingleUserNode.ChildNodes)
+            foreach (XmlNode ChildNode in SelectableFeaturesNode.ChildNodes)
             {
                 if ("SelectableFeatureDef" == ChildNode.Name)
                 {

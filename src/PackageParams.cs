@@ -133,9 +133,9 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         public void AddPropertyString(string properties)
         {
             // A trailing ';' produces an empty segment, which the count check drops.
-            string[] properties1 = properties.Trim().Split(';');
+            string[] propertyPairStrs = properties.Trim().Split(';');
 
-            foreach (string propertyPairStr in properties1)
+            foreach (string propertyPairStr in propertyPairStrs)
             {
                 string[] propertyPair = propertyPairStr.Split('='); 
 
@@ -215,9 +215,9 @@ namespace Intel.SELVILIN.Bootstrapper.UX
             // save properties
             string propertiesString = PropertyString;
             // Always written, even when empty, and read back by LoadXml.
-            XmlElement doelt = saveFile.CreateElement("Properties");
-            doelt.InnerText = propertiesString;
-            packageElt.AppendChild(doelt);
+            XmlElement propertiesElt = saveFile.CreateElement("Properties");
+            propertiesElt.InnerText = propertiesString;
+            packageElt.AppendChild(propertiesElt);
 
             packageParametersElt.AppendChild(packageElt);
         }

@@ -200,23 +200,23 @@ namespace Intel.SELVILIN.Bootstrapper.UX
         public UpgradeCompatibility(XmlNode UpgradeCompatibilityNode)
         {
             _InitMembers();
-            foreach (XmlNode serviceNode in UpgradeCompatibilityNode.ChildNodes)
+            foreach (XmlNode ruleNode in UpgradeCompatibilityNode.ChildNodes)
             {
-                if (serviceNode.NodeType != XmlNodeType.Comment)
+                if (ruleNode.NodeType != XmlNodeType.Comment)
                 {
 
                     UpgradeInfo UpgradeData = null;
-                    if (0 == String.Compare("SupportedUpgrade", serviceNode.Name))
+                    if (0 == String.Compare("SupportedUpgrade", ruleNode.Name))
                     {
-                        UpgradeData = new UpgradeInfo(UpgradeInfoType.Supported, serviceNode);
+                        UpgradeData = new UpgradeInfo(UpgradeInfoType.Supported, ruleNode);
                     }
-                    else if (0 == String.Compare("MigrateFeature", serviceNode.Name))
+                    else if (0 == String.Compare("MigrateFeature", ruleNode.Name))
                     {
-                        UpgradeData = new UpgradeInfo(UpgradeInfoType.Migrate, serviceNode);
+                        UpgradeData = new UpgradeInfo(UpgradeInfoType.Migrate, ruleNode);
                     }
-                    else if (0 == String.Compare("UnsupportedUpgrade", serviceNode.Name))
+                    else if (0 == String.Compare("UnsupportedUpgrade", ruleNode.Name))
                     {
-                        UpgradeData = new UpgradeInfo(UpgradeInfoType.Unsupported, serviceNode);
+                        UpgradeData = new UpgradeInfo(UpgradeInfoType.Unsupported, ruleNode);
                     }
                     if (null != UpgradeData)
                     {

@@ -280,9 +280,9 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 
 		public static string GetErrorString(int errCode)
 		{
-			int Facility = errCode & 0xFFFF;
+			int code = errCode & 0xFFFF;
 
-			string sId = String.Format("Error_" + Facility);
+			string sId = "Error_" + code;
 			return GetString(sId);
 		}
 

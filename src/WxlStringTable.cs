@@ -121,7 +121,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 			{
 				if(String.Compare(node.Name, "WixLocalization", true) == 0)
 				{
-					XmlNode node2;
+					XmlNode overridableNode;
 
 					// <WixLocalization>  attributes:
 					foreach(XmlAttribute xmlAttribute in node.Attributes)
@@ -146,11 +146,11 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 							sValue = sValue.Replace('&', '_');
 							this.AddString(sId, sValue);
 
-							node2 = localString.Attributes["Overridable"];
-							if(node2 != null)
+							overridableNode = localString.Attributes["Overridable"];
+							if(overridableNode != null)
 							{
 								bool isOverridable = true;
-								string sOverridable = node2.Value;
+								string sOverridable = overridableNode.Value;
 								if(String.Compare(sOverridable, "true", true) == 0 || String.Compare(sOverridable, "yes", true) == 0 || String.Compare(sOverridable, "1", true) == 0)
 								{
 									isOverridable = true;

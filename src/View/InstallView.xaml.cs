@@ -98,21 +98,21 @@ namespace Intel.SELVILIN.Bootstrapper.UX.View
                 string remainder = null;
 
                 int prefixEnd = -1, linkMsgEnd = -1;
-                int andBeginIndex = license.IndexOf("[link]");
-                if (andBeginIndex >= 0)
+                int linkBeginIndex = license.IndexOf("[link]");
+                if (linkBeginIndex >= 0)
                 {
-                    prefixEnd = andBeginIndex;
+                    prefixEnd = linkBeginIndex;
                     // Advances past the 6 characters of "[link]".
-                    andBeginIndex += 6;
+                    linkBeginIndex += 6;
                 }
-                int andEndIndex = license.IndexOf("[/link]");
-                if (andEndIndex >= 0)
-                    linkMsgEnd = andEndIndex + 7;
+                int linkEndIndex = license.IndexOf("[/link]");
+                if (linkEndIndex >= 0)
+                    linkMsgEnd = linkEndIndex + 7;
 
                 if (prefixEnd >= 0)
                     prefix = license.Substring(0, prefixEnd);
-                if (andBeginIndex >= 0 && andEndIndex >= andBeginIndex)
-                    linkMsg = license.Substring(andBeginIndex, andEndIndex - andBeginIndex);
+                if (linkBeginIndex >= 0 && linkEndIndex >= linkBeginIndex)
+                    linkMsg = license.Substring(linkBeginIndex, linkEndIndex - linkBeginIndex);
                 // The remainder is left null when "[/link]" ends the string.
                 if (linkMsgEnd > 0 && linkMsgEnd < license.Length)
                     remainder = license.Substring(linkMsgEnd);
