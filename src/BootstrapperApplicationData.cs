@@ -218,14 +218,12 @@ namespace Intel.SELVILIN.Bootstrapper.UX
 
       foreach (XmlNode node in payloadPropNodeList)
       {
-        WixPayloadProperty payloadProp = new WixPayloadProperty(node);
-        _payloads.Add(payloadProp);
+        _payloads.Add(new WixPayloadProperty(node));
       }
 
       foreach (XmlNode node in packagePropNodeList)
       {
-        WixPackageProperty packageProp = new WixPackageProperty(node);
-        _packages.Add(packageProp);
+        _packages.Add(new WixPackageProperty(node));
       }
 
       Dictionary<string, WixPackageFeatureInfo> featureList = new Dictionary<string,WixPackageFeatureInfo>();
@@ -329,7 +327,6 @@ namespace Intel.SELVILIN.Bootstrapper.UX
   /// </summary>
   private long GetRequiredDiskSpace()
   {      
-    long retSize = 0;
     long instSize = 0;
     long dlSize = 0;
     foreach (var p in _packages)
@@ -348,8 +345,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
           instSize += p.InstalledSize;
       }
     }
-    retSize = dlSize + instSize;
-    return retSize;
+    return dlSize + instSize;
   }
 
     /// <summary>

@@ -46,7 +46,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 prop.SetAttribute("After", ExecuteAfter);
             // Subclass properties are written into the newly appended element, not into the parent
             // node.
-            XmlNode newNode = node.AppendChild((XmlNode)prop);
+            XmlNode newNode = node.AppendChild(prop);
             SaveActionProperties(saveFile, newNode);
         }
         public virtual void LoadActionProperties(XmlNode node)

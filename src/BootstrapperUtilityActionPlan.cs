@@ -103,9 +103,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                             if (_actionTypeMap.ContainsKey(actionNode.Name))
                             {
                                 // Create type instance
-                                Object obj = Activator.CreateInstance(_actionTypeMap[actionNode.Name]);
-
-                                BootstrapperUtilityAction newAction = (BootstrapperUtilityAction)obj;
+                                BootstrapperUtilityAction newAction = (BootstrapperUtilityAction)Activator.CreateInstance(_actionTypeMap[actionNode.Name]);
                                 newAction.LoadXml(actionNode);
                                 actionList.Add(newAction);
                             }

@@ -89,7 +89,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX
                 {
                     // Byte count for UTF-16 text including the terminator. Example: "abc" gives 2
                     // * (3 + 1) = 8.
-                    Int32 sz = 2 * ((Int32)value.Length + 1);
+                    Int32 sz = 2 * (value.Length + 1);
                     if (RegSetValueEx(hk, name, 0, RegistryValueKind.String, value, sz) == ERROR_SUCCESS)
                         succeeded = true;
                 }

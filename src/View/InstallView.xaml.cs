@@ -47,7 +47,7 @@ namespace Intel.SELVILIN.Bootstrapper.UX.View
                     installViewModel.Model.TelemetryOptIn.ToUpper() != "NO" ||
                     String.IsNullOrEmpty(installViewModel.Model.TelemetryOptIn))
                 {
-                    Intel.SELVILIN.Bootstrapper.UX.Views.OptInView optIn = new Intel.SELVILIN.Bootstrapper.UX.Views.OptInView();
+                    OptInView optIn = new OptInView();
                     optIn.ShowDialog();
                 }
                 else

@@ -765,13 +765,9 @@ namespace Intel.SELVILIN.Bootstrapper.UX.ViewModel
             {
                 using (System.Windows.Forms.RichTextBox rtBox = new System.Windows.Forms.RichTextBox())
                 {
-                    string richText = File.ReadAllText(doc);
+                    rtBox.Rtf = File.ReadAllText(doc);
 
-                    rtBox.Rtf = richText;
-
-                    String MyString = rtBox.Text;
-
-                    System.Windows.Forms.MessageBox.Show(MyString);
+                    System.Windows.Forms.MessageBox.Show(rtBox.Text);
                 }
             }
             catch (Exception ex)
